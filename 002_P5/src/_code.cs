@@ -1,122 +1,145 @@
 internal class Module
 {
+    [System.Runtime.InteropServices.DllImport("p5core")]
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged |
                                                 System.Runtime.CompilerServices.MethodImplOptions.PreserveSig),
      System.Security.SuppressUnmanagedCodeSecurityAttribute]
     public static extern unsafe void RefreshButtonMapping(CP5Base* core);
 
+    [System.Runtime.InteropServices.DllImport("p5core")]
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged |
                                                 System.Runtime.CompilerServices.MethodImplOptions.PreserveSig),
      System.Security.SuppressUnmanagedCodeSecurityAttribute]
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
     public static extern unsafe bool GetMouseState(CP5Base* core);
 
+    [System.Runtime.InteropServices.DllImport("p5core")]
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged |
                                                 System.Runtime.CompilerServices.MethodImplOptions.PreserveSig),
      System.Security.SuppressUnmanagedCodeSecurityAttribute]
     public static extern unsafe void SetMouseState(CP5Base* core, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool value);
 
+    [System.Runtime.InteropServices.DllImport("p5core")]
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged |
                                                 System.Runtime.CompilerServices.MethodImplOptions.PreserveSig),
      System.Security.SuppressUnmanagedCodeSecurityAttribute]
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
     public static extern unsafe bool GetButton(CP5Base* core, int button);
 
+    [System.Runtime.InteropServices.DllImport("p5core")]
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged |
                                                 System.Runtime.CompilerServices.MethodImplOptions.PreserveSig),
      System.Security.SuppressUnmanagedCodeSecurityAttribute]
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
     public static extern unsafe bool GetInvertedX(CP5Base* core);
 
+    [System.Runtime.InteropServices.DllImport("p5core")]
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged |
                                                 System.Runtime.CompilerServices.MethodImplOptions.PreserveSig),
      System.Security.SuppressUnmanagedCodeSecurityAttribute]
     public static extern unsafe void SetInvertedX(CP5Base* core, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool value);
 
+    [System.Runtime.InteropServices.DllImport("p5core")]
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged |
                                                 System.Runtime.CompilerServices.MethodImplOptions.PreserveSig),
      System.Security.SuppressUnmanagedCodeSecurityAttribute]
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
     public static extern unsafe bool GetInvertedY(CP5Base* core);
 
+    [System.Runtime.InteropServices.DllImport("p5core")]
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged |
                                                 System.Runtime.CompilerServices.MethodImplOptions.PreserveSig),
      System.Security.SuppressUnmanagedCodeSecurityAttribute]
     public static extern unsafe void SetInvertedY(CP5Base* core, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool value);
 
+    [System.Runtime.InteropServices.DllImport("p5core")]
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged |
                                                 System.Runtime.CompilerServices.MethodImplOptions.PreserveSig),
      System.Security.SuppressUnmanagedCodeSecurityAttribute]
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
     public static extern unsafe bool GetInvertedZ(CP5Base* core);
 
+    [System.Runtime.InteropServices.DllImport("p5core")]
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged |
                                                 System.Runtime.CompilerServices.MethodImplOptions.PreserveSig),
      System.Security.SuppressUnmanagedCodeSecurityAttribute]
     public static extern unsafe void SetInvertedZ(CP5Base* core, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool value);
 
+    [System.Runtime.InteropServices.DllImport("p5core")]
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged |
                                                 System.Runtime.CompilerServices.MethodImplOptions.PreserveSig),
      System.Security.SuppressUnmanagedCodeSecurityAttribute]
     public static extern unsafe void* @new(uint size);
 
+    [System.Runtime.InteropServices.DllImport("p5core")]
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged |
                                                 System.Runtime.CompilerServices.MethodImplOptions.PreserveSig),
      System.Security.SuppressUnmanagedCodeSecurityAttribute]
     public static extern unsafe void delete(void* pointer);
 
+    [System.Runtime.InteropServices.DllImport("p5core")]
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged |
                                                 System.Runtime.CompilerServices.MethodImplOptions.PreserveSig),
      System.Security.SuppressUnmanagedCodeSecurityAttribute]
     public static extern unsafe void CloseDevice(CP5Base* core);
 
+    [System.Runtime.InteropServices.DllImport("p5core")]
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged |
                                                 System.Runtime.CompilerServices.MethodImplOptions.PreserveSig),
      System.Security.SuppressUnmanagedCodeSecurityAttribute]
     public static extern unsafe void Destruct(CP5Base* core);
 
+    [System.Runtime.InteropServices.DllImport("p5core")]
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged |
                                                 System.Runtime.CompilerServices.MethodImplOptions.PreserveSig),
      System.Security.SuppressUnmanagedCodeSecurityAttribute]
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
     public static extern unsafe bool Initialize(CP5Base* core);
 
+    [System.Runtime.InteropServices.DllImport("p5core")]
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged |
                                                 System.Runtime.CompilerServices.MethodImplOptions.PreserveSig),
      System.Security.SuppressUnmanagedCodeSecurityAttribute]
     public static extern unsafe void SelectDevice(CP5Base* core, int index);
 
+    [System.Runtime.InteropServices.DllImport("p5core")]
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged |
                                                 System.Runtime.CompilerServices.MethodImplOptions.PreserveSig),
      System.Runtime.CompilerServices.SpecialName,
      System.Security.SuppressUnmanagedCodeSecurityAttribute]
     public static extern unsafe CP5Base* Construct(CP5Base* core);
 
+    [System.Runtime.InteropServices.DllImport("p5core")]
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged |
                                                 System.Runtime.CompilerServices.MethodImplOptions.PreserveSig),
      System.Security.SuppressUnmanagedCodeSecurityAttribute]
     public static extern unsafe void Process(CP5Base* core);
 
+    [System.Runtime.InteropServices.DllImport("p5core")]
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged |
                                                 System.Runtime.CompilerServices.MethodImplOptions.PreserveSig),
      System.Security.SuppressUnmanagedCodeSecurityAttribute]
     public static extern unsafe void SetClipRegion(CP5Base* core, int xStart, int xEnd, int yStart, int yEnd, int zStart, int zEnd);
 
+    [System.Runtime.InteropServices.DllImport("p5core")]
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged |
                                                 System.Runtime.CompilerServices.MethodImplOptions.PreserveSig),
      System.Security.SuppressUnmanagedCodeSecurityAttribute]
     public static extern unsafe void SetClickSensitivity(CP5Base* core, int finger, int value);
 
+    [System.Runtime.InteropServices.DllImport("p5core")]
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged |
                                                 System.Runtime.CompilerServices.MethodImplOptions.PreserveSig),
      System.Security.SuppressUnmanagedCodeSecurityAttribute]
     public static extern unsafe void CalibrateSensors(CP5Base* core);
 
+    [System.Runtime.InteropServices.DllImport("p5core")]
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged |
                                                 System.Runtime.CompilerServices.MethodImplOptions.PreserveSig),
      System.Security.SuppressUnmanagedCodeSecurityAttribute]
     public static extern unsafe void SaveSensors(CP5Base* core);
 
+    [System.Runtime.InteropServices.DllImport("p5core")]
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged |
                                                 System.Runtime.CompilerServices.MethodImplOptions.PreserveSig),
      System.Security.SuppressUnmanagedCodeSecurityAttribute]
@@ -249,7 +272,7 @@ namespace P5
             // example, Fingers.Index | Fingers.PartlyBent is 131072 + 2 = 131074, so the index
             // finger is tested in the 30 to 50 band.
             int position = fingerState & 65535;
-            if (position < 0 || position > 4)
+            if (position < 0 || position > 3)
                 return false;
             // DontCare matches any bend, but only after a finger flag was found. A fingerState
             // with no finger bit still returns false above.
@@ -258,8 +281,7 @@ namespace P5
             // Returns true only when the bend lies in the half-open band [thresholds[position-1],
             // thresholds[position]). With the defaults 0, 30, 50, 75, Straight (1) covers 0 to
             // under 30, PartlyBent (2) covers 30 to under 50 and TotallyBent (3) covers 50 to
-            // under 75. Position 4 reads thresholds[4], one past the four ints allocated by the
-            // constructor, and a bend of 75 or more matches no position from 1 to 3.
+            // under 75. A bend of 75 or more matches no position from 1 to 3.
             return bend >= aryPositionThresholds[position - 1] && bend < aryPositionThresholds[position];
         }
 
@@ -707,7 +729,7 @@ namespace P5
             Disposed = false;
             initialized = false;
             // Module.@new(16) allocates four 4-byte ints. The setters and IsGesture index from 0
-            // to 3, and position 4 in IsGesture reads past this block.
+            // to 3.
             aryPositionThresholds = (int*)Module.@new(16U);
             *aryPositionThresholds = 0;
             aryPositionThresholds[1] = 30;
