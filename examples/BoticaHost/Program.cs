@@ -41,7 +41,7 @@ public class Host
         switch (words.Length == 0 ? "" : words[0])
         {
             case "frame":
-                float seconds = words.Length > 1 ? float.Parse(words[1], System.Globalization.CultureInfo.InvariantCulture) : 0.1f;
+                float seconds = words.Length > 1 ? Number(words[1]) : 0.1f;
                 App.FrameMove(Device, 1 / seconds, seconds);
                 break;
             case "key":

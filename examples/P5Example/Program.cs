@@ -28,12 +28,10 @@ static class Program
                 Console.WriteLine("  bends {0} {1} {2} {3} {4} buttons {5}{6}{7}{8}", glove.Thumb, glove.Index,
                     glove.Middle, glove.Ring, glove.Pinky, glove.ButtonA ? "A" : "-", glove.ButtonB ? "B" : "-",
                     glove.ButtonC ? "C" : "-", glove.ButtonD ? "D" : "-");
-                bool fist = glove.IsGesture((int)(Fingers.Thumb | Fingers.TotallyBent), (int)(Fingers.Index | Fingers.TotallyBent),
-                    (int)(Fingers.Middle | Fingers.TotallyBent), (int)(Fingers.Ring | Fingers.TotallyBent),
-                    (int)(Fingers.Pinky | Fingers.TotallyBent));
-                bool point = glove.IsGesture((int)(Fingers.Thumb | Fingers.TotallyBent), (int)(Fingers.Index | Fingers.Straight),
-                    (int)(Fingers.Middle | Fingers.TotallyBent), (int)(Fingers.Ring | Fingers.TotallyBent),
-                    (int)(Fingers.Pinky | Fingers.TotallyBent));
+                int thumb = (int)(Fingers.Thumb | Fingers.TotallyBent), middle = (int)(Fingers.Middle | Fingers.TotallyBent),
+                    ring = (int)(Fingers.Ring | Fingers.TotallyBent), pinky = (int)(Fingers.Pinky | Fingers.TotallyBent);
+                bool fist = glove.IsGesture(thumb, (int)(Fingers.Index | Fingers.TotallyBent), middle, ring, pinky);
+                bool point = glove.IsGesture(thumb, (int)(Fingers.Index | Fingers.Straight), middle, ring, pinky);
                 Console.WriteLine("  fist {0} point {1}", fist, point);
             }
             Console.WriteLine("buttons: left {0} middle {1} right {2}", glove.LeftButton, glove.MiddleButton, glove.RightButton);
