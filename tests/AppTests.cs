@@ -102,6 +102,9 @@ public class AppTests
         Assert.False(((Node)host.Engine.nodeCamera.Children[0]).Collidable);
         Do(host, "key K");
         Assert.Same(bolt, Fired(host)[0].Transformer);
+        Do(host, "key Space", "frame");
+        Assert.Equal(2, Fired(host).Length);
+        Assert.Contains(Fired(host), b => b.Transformer == bolt);
     }
 
     [Fact]

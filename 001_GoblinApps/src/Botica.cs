@@ -436,6 +436,7 @@ namespace Goblin.Apps
 			xfrmBolt.Velocity = my_vecMotion;
 
 			nodeBolt.Transformer = xfrmBolt;
+			reloadCrossbow();
 
 			// The hero stops taking collisions after this call, and nothing in this class turns
 			// that back on.
