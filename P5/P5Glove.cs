@@ -185,9 +185,7 @@ namespace P5
         {
             get
             {
-                var result = *aryPositionThresholds;
-                return result;
-
+                return *aryPositionThresholds;
             }
             set
             {
@@ -202,9 +200,7 @@ namespace P5
         {
             get
             {
-                var result = aryPositionThresholds[1];
-                return result;
-
+                return aryPositionThresholds[1];
             }
             set
             {
@@ -219,9 +215,7 @@ namespace P5
         {
             get
             {
-                var result = aryPositionThresholds[2];
-                return result;
-
+                return aryPositionThresholds[2];
             }
             set
             {
@@ -237,9 +231,7 @@ namespace P5
         {
             get
             {
-                var result = aryPositionThresholds[3];
-                return result;
-
+                return aryPositionThresholds[3];
             }
             set
             {
@@ -291,8 +283,7 @@ namespace P5
             // Every argument must carry its own finger flag, since each is tested on its own.
             // Passing a bare position such as Fingers.Straight with no finger bit makes the whole
             // gesture false.
-            var result = initialized && IsGesture(thumbPos) && IsGesture(indexPos) && IsGesture(middlePos) && IsGesture(ringPos) && IsGesture(pinkyPos);
-            return result;
+            return initialized && IsGesture(thumbPos) && IsGesture(indexPos) && IsGesture(middlePos) && IsGesture(ringPos) && IsGesture(pinkyPos);
         }
 
         public unsafe float MouseX
@@ -301,9 +292,7 @@ namespace P5
             {
                 // Fields are read straight from the native record at fixed byte offsets. Any
                 // change to the native layout must be mirrored in every offset in this class.
-                var result = initialized ? *(float*)((long)GloveCore + 12L) : 0.0f;
-                return result;
-
+                return initialized ? *(float*)((long)GloveCore + 12L) : 0.0f;
             }
         }
 
@@ -311,9 +300,7 @@ namespace P5
         {
             get
             {
-                var result = initialized ? *(float*)((long)GloveCore + 16L) : 0.0f;
-                return result;
-
+                return initialized ? *(float*)((long)GloveCore + 16L) : 0.0f;
             }
         }
 
@@ -321,9 +308,7 @@ namespace P5
         {
             get
             {
-                var result = initialized ? *(float*)((long)GloveCore + 20L) : 0.0f;
-                return result;
-
+                return initialized ? *(float*)((long)GloveCore + 20L) : 0.0f;
             }
         }
 
@@ -331,9 +316,7 @@ namespace P5
         {
             get
             {
-                var result = initialized ? *(float*)((long)GloveCore + 52L) : 0.0f;
-                return result;
-
+                return initialized ? *(float*)((long)GloveCore + 52L) : 0.0f;
             }
         }
 
@@ -341,9 +324,7 @@ namespace P5
         {
             get
             {
-                var result = initialized ? *(float*)((long)GloveCore + 56L) : 0.0f;
-                return result;
-
+                return initialized ? *(float*)((long)GloveCore + 56L) : 0.0f;
             }
         }
 
@@ -351,9 +332,7 @@ namespace P5
         {
             get
             {
-                var result = initialized ? *(float*)((long)GloveCore + 36L) : 0.0f;
-                return result;
-
+                return initialized ? *(float*)((long)GloveCore + 36L) : 0.0f;
             }
         }
 
@@ -361,9 +340,7 @@ namespace P5
         {
             get
             {
-                var result = initialized ? *(float*)((long)GloveCore + 40L) : 0.0f;
-                return result;
-
+                return initialized ? *(float*)((long)GloveCore + 40L) : 0.0f;
             }
         }
 
@@ -371,9 +348,7 @@ namespace P5
         {
             get
             {
-                var result = initialized ? *(float*)((long)GloveCore + 44L) : 0.0f;
-                return result;
-
+                return initialized ? *(float*)((long)GloveCore + 44L) : 0.0f;
             }
         }
 
@@ -381,9 +356,7 @@ namespace P5
         {
             get
             {
-                var result = initialized ? *(float*)((long)GloveCore + 48L) : 0.0f;
-                return result;
-
+                return initialized ? *(float*)((long)GloveCore + 48L) : 0.0f;
             }
         }
 
@@ -393,9 +366,7 @@ namespace P5
             {
                 // X, Y and Z are ints at offsets 24, 28 and 32, unlike the float MouseX to MouseZ
                 // at offsets 12 to 20.
-                var result = initialized ? *(int*)((long)GloveCore + 24L) : 0;
-                return result;
-
+                return initialized ? *(int*)((long)GloveCore + 24L) : 0;
             }
         }
 
@@ -403,9 +374,7 @@ namespace P5
         {
             get
             {
-                var result = initialized ? *(int*)((long)GloveCore + 28L) : 0;
-                return result;
-
+                return initialized ? *(int*)((long)GloveCore + 28L) : 0;
             }
         }
 
@@ -413,9 +382,7 @@ namespace P5
         {
             get
             {
-                var result = initialized ? *(int*)((long)GloveCore + 32L) : 0;
-                return result;
-
+                return initialized ? *(int*)((long)GloveCore + 32L) : 0;
             }
         }
 
@@ -423,45 +390,35 @@ namespace P5
         {
             get
             {
-                var result = initialized ? *(float*)((long)GloveCore + 64L) : 0.0f;
-                return result;
-
+                return initialized ? *(float*)((long)GloveCore + 64L) : 0.0f;
             }
         }
         public unsafe float Thumb
         {
             get
             {
-                var result = initialized ? *(float*)((long)GloveCore + 60L) : 0.0f;
-                return result;
-
+                return initialized ? *(float*)((long)GloveCore + 60L) : 0.0f;
             }
         }
         public unsafe float Middle
         {
             get
             {
-                var result = initialized ? *(float*)((long)GloveCore + 68L) : 0.0f;
-                return result;
-
+                return initialized ? *(float*)((long)GloveCore + 68L) : 0.0f;
             }
         }
         public unsafe float Ring
         {
             get
             {
-                var result = initialized ? *(float*)((long)GloveCore + 72L) : 0.0f;
-                return result;
-
+                return initialized ? *(float*)((long)GloveCore + 72L) : 0.0f;
             }
         }
         public unsafe float Pinky
         {
             get
             {
-                var result = initialized ? *(float*)((long)GloveCore + 76L) : 0.0f;
-                return result;
-
+                return initialized ? *(float*)((long)GloveCore + 76L) : 0.0f;
             }
         }
 
@@ -500,7 +457,6 @@ namespace P5
                     }
                 }
                 return result;
-
             }
         }
 
@@ -532,7 +488,6 @@ namespace P5
                     }
                 }
                 return result;
-
             }
         }
 
@@ -564,7 +519,6 @@ namespace P5
                     }
                 }
                 return result;
-
             }
         }
 
@@ -573,9 +527,7 @@ namespace P5
             [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
             get
             {
-                var result = initialized;
-                return result;
-
+                return initialized;
             }
         }
 
@@ -584,9 +536,7 @@ namespace P5
             [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
             get
             {
-                var result = initialized && Module.GetMouseState(GloveCore);
-                return result;
-
+                return initialized && Module.GetMouseState(GloveCore);
             }
             [param: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
             set
@@ -626,9 +576,7 @@ namespace P5
             [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
             get
             {
-                var result = initialized && Module.GetButton(GloveCore, 0);
-                return result;
-
+                return initialized && Module.GetButton(GloveCore, 0);
             }
         }
 
@@ -637,9 +585,7 @@ namespace P5
             [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
             get
             {
-                var result = initialized && Module.GetButton(GloveCore, 1);
-                return result;
-
+                return initialized && Module.GetButton(GloveCore, 1);
             }
         }
 
@@ -648,9 +594,7 @@ namespace P5
             [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
             get
             {
-                var result = initialized && Module.GetButton(GloveCore, 2);
-                return result;
-
+                return initialized && Module.GetButton(GloveCore, 2);
             }
         }
 
@@ -659,9 +603,7 @@ namespace P5
             [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
             get
             {
-                var result = initialized && Module.GetButton(GloveCore, 3);
-                return result;
-
+                return initialized && Module.GetButton(GloveCore, 3);
             }
         }
 
@@ -670,9 +612,7 @@ namespace P5
             [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
             get
             {
-                var result = initialized && Module.GetInvertedX(GloveCore);
-                return result;
-
+                return initialized && Module.GetInvertedX(GloveCore);
             }
             [param: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
             set
@@ -688,9 +628,7 @@ namespace P5
             [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
             get
             {
-                var result = initialized && Module.GetInvertedY(GloveCore);
-                return result;
-
+                return initialized && Module.GetInvertedY(GloveCore);
             }
             [param: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
             set
@@ -706,9 +644,7 @@ namespace P5
             [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
             get
             {
-                var result = initialized && Module.GetInvertedZ(GloveCore);
-                return result;
-
+                return initialized && Module.GetInvertedZ(GloveCore);
             }
             [param: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
             set
@@ -779,19 +715,8 @@ namespace P5
                 return;
             // The z range reuses the control's top and bottom, because a 2-D client area has no
             // depth.
-            var clientRectangle1 = control.ClientRectangle;
-            int left = clientRectangle1.Left;
-            var clientRectangle2 = control.ClientRectangle;
-            int right = clientRectangle2.Right;
-            var clientRectangle3 = control.ClientRectangle;
-            int top1 = clientRectangle3.Top;
-            var clientRectangle4 = control.ClientRectangle;
-            int bottom = clientRectangle4.Bottom;
-            var clientRectangle5 = control.ClientRectangle;
-            int top2 = clientRectangle5.Top;
-            var clientRectangle6 = control.ClientRectangle;
-            int bottom1 = clientRectangle6.Bottom;
-            SetClipRegion(left, right, top1, bottom, top2, bottom1);
+            var clientRectangle = control.ClientRectangle;
+            SetClipRegion(clientRectangle.Left, clientRectangle.Right, clientRectangle.Top, clientRectangle.Bottom, clientRectangle.Top, clientRectangle.Bottom);
         }
 
         public unsafe void SetClipRegion(int xStart, int xEnd, int yStart, int yEnd, int zStart, int zEnd)
