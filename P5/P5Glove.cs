@@ -150,9 +150,9 @@ internal class Module
         Destruct(core);
         // Bit 0 of flags decides whether the memory is freed after destruction. Without it, only
         // the destructor runs and the caller keeps ownership of the memory.
-        if (((int)flags & 1) != 0)
+        if ((flags & 1) != 0)
             delete(core);
-        return (void*)core;
+        return core;
     }
 }
 
@@ -248,15 +248,15 @@ namespace P5
             // Only the first finger bit found is used, tested in the order thumb, index, middle,
             // ring, pinky. A value with several finger flags is judged on the lowest finger bit
             // alone.
-            if ((fingerState & 65536) != 0)
+            if ((fingerState & (int)Fingers.Thumb) != 0)
                 bend = *(float*)((long)GloveCore + 60L);
-            else if ((fingerState & 131072) != 0)
+            else if ((fingerState & (int)Fingers.Index) != 0)
                 bend = *(float*)((long)GloveCore + 64L);
-            else if ((fingerState & 262144) != 0)
+            else if ((fingerState & (int)Fingers.Middle) != 0)
                 bend = *(float*)((long)GloveCore + 68L);
-            else if ((fingerState & 524288) != 0)
+            else if ((fingerState & (int)Fingers.Ring) != 0)
                 bend = *(float*)((long)GloveCore + 72L);
-            else if ((fingerState & 1048576) != 0)
+            else if ((fingerState & (int)Fingers.Pinky) != 0)
                 bend = *(float*)((long)GloveCore + 76L);
             else
                 return false;
